@@ -114,8 +114,10 @@ namespace KNmRdeicBD.Tests
             Agrega(servidor, "uno", new object[] { 1 });
             Agrega(servidor, "dos", new object[] { 2 });
 
-            Assert.Contains("uno", ((string)servidor.AS_GetProviderNames()).Split(','));
-            Assert.Contains("dos", ((string)servidor.AS_GetProviderNames()).Split(','));
+            string[] nombres = ((string)servidor.AS_GetProviderNames()).Split(',');
+
+            Assert.Contains("uno", nombres);
+            Assert.Contains("dos", nombres);
         }
 
         [Fact]
