@@ -19,6 +19,8 @@ namespace AppServerBridge
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<ServiceReference.IAppServerWcf>(valueA, valueB).Channel;
         }
 
@@ -60,15 +62,7 @@ namespace AppServerBridge
             catch (TimeoutException ex)
             {
                 InicializaServer();
-                object retorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (retorno == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return retorno;
-                }
+                throw new COMException(ex.GetType().FullName + Message);
             }            
             catch (Exception ex)
             {
@@ -300,13 +294,13 @@ namespace AppServerBridge
             {
                 p_data_out = 0;
                 p_txtError = ex.Message; 
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }  
             catch (Exception ex)
             {
@@ -512,12 +506,7 @@ namespace AppServerBridge
             catch (TimeoutException ex)
             {
                 InicializaServer();
-                object[] Parametros = (object[])pDataIN;
-                object[] pDatos;
-
-                int retorno = com.EjecutarSQL(Parametros, out pDatos, out pStError);
-                pDataOUT = pDatos;
-                return retorno;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

@@ -37,7 +37,7 @@ namespace AppServer
                 g_usuarios[usuario.Split('=')[0]] = usuario.Substring(usuario.IndexOf('=') + 1);
 
             ServiceHost host = new ServiceHost(typeof(AppServer));
-            TiposConocidos.Asigna(host.AddServiceEndpoint(typeof(IAppServerWcf), new NetTcpBinding(SecurityMode.None),
+            TiposConocidos.Asigna(host.AddServiceEndpoint(typeof(IAppServerWcf), new NetTcpBinding(SecurityMode.Transport),
                 "net.tcp://localhost:" + pPuerto + "/KNmRdeicWCF"));
             host.Open();
             return host;

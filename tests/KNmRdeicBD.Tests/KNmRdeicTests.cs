@@ -80,6 +80,10 @@ namespace KNmRdeicBD.Tests
             Assert.Equal("Usuario o clave incorrectos", error);
             Assert.Contains("Sesion sin ProgramLogin", Assert.Throws<COMException>(() => servidor.BuscarFechaServidor()).Message);
             Assert.Contains("Proveedor desconocido", Assert.Throws<COMException>(() => Filas(Conecta(), "ninguno", 0, out _)).Message);
+            servidor = Conecta();
+            g_host.Close();
+            g_host = AppServer.AppServer.Abre(g_puerto);
+            Assert.Equal(1, servidor.ProgramLogin(new object[] { "ana", "secreta" }, out datos, out error));
         }
 
         [Fact]
@@ -226,7 +230,11 @@ namespace KNmRdeicBD.Tests
             Assert.Equal(2, Filas(servidor, "reconexion", 0, out registros).Length);
             g_host.Close();
             g_host = AppServer.AppServer.Abre(g_puerto);
-            Assert.Equal(1, servidor.EjecutarSQL(new object[] { "select 1" }, out datos, out error));
+            Assert.Contains("El tiempo de inactividad", Assert.Throws<COMException>(() => servidor.EjecutarSQL(new object[] { "select 1" }, out datos, out error)).Message);
+            g_host.Close();
+            g_host = AppServer.AppServer.Abre(g_puerto);
+            Assert.Contains("El tiempo de inactividad", Assert.Throws<COMException>(() => Agrega(servidor, "reconexion", new object[] { 3 })).Message);
+            Assert.Equal(2, Filas(servidor, "reconexion", 0, out registros).Length);
             g_host.Close();
             g_host = AppServer.AppServer.Abre(g_puerto);
             Assert.Contains("El tiempo de inactividad", Assert.Throws<COMException>(() => servidor.Generic(new object[] { 1 }, out datos)).Message);
