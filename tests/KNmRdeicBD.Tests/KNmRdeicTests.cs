@@ -28,6 +28,13 @@ namespace KNmRdeicBD.Tests
             g_host.Close();
         }
 
+        // Cierra el servidor y lo abre de nuevo en el mismo puerto: las sesiones abiertas se pierden.
+        private void ReiniciaServidor()
+        {
+            g_host.Close();
+            g_host = AppServer.AppServer.Abre(g_puerto);
+        }
+
         private KNmRdeic Nuevo()
         {
             KNmRdeic servidor = new KNmRdeic();
@@ -81,8 +88,7 @@ namespace KNmRdeicBD.Tests
             Assert.Contains("Sesion sin ProgramLogin", Assert.Throws<COMException>(() => servidor.BuscarFechaServidor()).Message);
             Assert.Contains("Proveedor desconocido", Assert.Throws<COMException>(() => Filas(Conecta(), "ninguno", 0, out _)).Message);
             servidor = Conecta();
-            g_host.Close();
-            g_host = AppServer.AppServer.Abre(g_puerto);
+            ReiniciaServidor();
             Assert.Equal(1, servidor.ProgramLogin(new object[] { "ana", "secreta" }, out datos, out error));
         }
 
@@ -221,22 +227,18 @@ namespace KNmRdeicBD.Tests
         {
             KNmRdeic servidor = Conecta();
             Agrega(servidor, "reconexion", new object[] { 1 }, new object[] { 2 });
-            g_host.Close();
-            g_host = AppServer.AppServer.Abre(g_puerto);
+            ReiniciaServidor();
             int registros;
             object datos;
             string error;
 
             Assert.Equal(2, Filas(servidor, "reconexion", 0, out registros).Length);
-            g_host.Close();
-            g_host = AppServer.AppServer.Abre(g_puerto);
+            ReiniciaServidor();
             Assert.Contains("El tiempo de inactividad", Assert.Throws<COMException>(() => servidor.EjecutarSQL(new object[] { "select 1" }, out datos, out error)).Message);
-            g_host.Close();
-            g_host = AppServer.AppServer.Abre(g_puerto);
+            ReiniciaServidor();
             Assert.Contains("El tiempo de inactividad", Assert.Throws<COMException>(() => Agrega(servidor, "reconexion", new object[] { 3 })).Message);
             Assert.Equal(2, Filas(servidor, "reconexion", 0, out registros).Length);
-            g_host.Close();
-            g_host = AppServer.AppServer.Abre(g_puerto);
+            ReiniciaServidor();
             Assert.Contains("El tiempo de inactividad", Assert.Throws<COMException>(() => servidor.Generic(new object[] { 1 }, out datos)).Message);
         }
 
