@@ -8,7 +8,7 @@ namespace AppServerBridge
     [Guid("fdd084c1-5e3f-44ca-be8f-c64f69b87968")]
     public interface IAppServerComClient
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pServidor, string pPuerto);
 
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError );
 

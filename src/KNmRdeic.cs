@@ -15,13 +15,13 @@ namespace AppServerBridge
     [ClassInterface(classInterfaceType: ClassInterfaceType.AutoDual)]
     public class KNmRdeic: IAppServerComClient, IAppServer, IDisposable
     {
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pServidor, string pPuerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = pServidor;
+            g_puerto = pPuerto;
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = new ServiceWrapper<ServiceReference.IAppServerWcf>(valueA, valueB).Channel;
+            com = new ServiceWrapper<ServiceReference.IAppServerWcf>(pServidor, pPuerto).Channel;
         }
 
         private ServiceReference.IAppServerWcf com;
@@ -255,7 +255,7 @@ namespace AppServerBridge
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
 
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
@@ -267,8 +267,8 @@ namespace AppServerBridge
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
 
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError )
         {

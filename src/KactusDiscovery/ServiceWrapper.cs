@@ -7,15 +7,15 @@ using System.ServiceModel.Description;
 
 namespace KactusDiscovery
 {
-    // Canal de T hacia el servicio KNmRdeicWCF del servidor de aplicaciones valueA (host), puerto valueB.
+    // Canal de T hacia el servicio KNmRdeicWCF del servidor de aplicaciones pServidor, puerto pPuerto.
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string pServidor, string pPuerto)
         {
             ChannelFactory<T> fabrica = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.Transport),
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/KNmRdeicWCF"));
+                new EndpointAddress("net.tcp://" + pServidor + ":" + pPuerto + "/KNmRdeicWCF"));
             TiposConocidos.Asigna(fabrica.Endpoint);
             Channel = fabrica.CreateChannel();
         }
