@@ -12,7 +12,7 @@ namespace AppServerBridge
     [Guid("76a61629-d455-41eb-af87-cb47f19d9100")]
     [ProgId("KNmRdeicBD.KNmRdeic")]
     [ComVisible(true)]    
-    [ClassInterface(classInterfaceType: ClassInterfaceType.AutoDual)]
+    [ClassInterface(ClassInterfaceType.AutoDual)]
     public class KNmRdeic: IAppServerComClient, IAppServer, IDisposable
     {
         public void Set_Appserver(string pServidor, string pPuerto)
@@ -431,9 +431,7 @@ namespace AppServerBridge
             try
             {
                 object[] Parametros = (object[])pDataIN;
-                int retorno = com.GenerarRMT(Parametros);
-                
-                return retorno;
+                return com.GenerarRMT(Parametros);
             }
             catch (FaultException ex)
             {
